@@ -13,6 +13,7 @@ using System.Globalization;
 using System.Threading;
 using System.Collections.Generic;
 using System.Linq;
+using LumiSoft.Net.Mime;
 
 namespace EMLtoMSGConverter
 {
@@ -400,9 +401,9 @@ namespace EMLtoMSGConverter
                                         {
                                             string extension = fileInfo.Extension;
                                             string text3 = text2;
-                                            // The comparison is case-sensitive, so ".EML" files
-                                            // are not converted.
-                                            if (extension == ".eml")
+                                            // The comparison ignores case, so ".EML" files are
+                                            // converted too.
+                                            if (string.Equals(extension, ".eml", StringComparison.OrdinalIgnoreCase))
                                             {
                                                 // Only .eml files count toward the trial limit. A
                                                 // non-Full edition stops at the 31st .eml file in
@@ -474,10 +475,10 @@ namespace EMLtoMSGConverter
                                                             else if (mime.BodyText != null)
                                                             {
                                                                 // Text that contains "</html>" is stored with the
-                                                                // Rtf content type rather than PlainText.
+                                                                // Html content type rather than PlainText.
                                                                 if (mime.BodyText.Contains("</html>"))
                                                                 {
-                                                                    mapiMessage.SetBodyContent(mime.BodyText, BodyContentType.Rtf);
+                                                                    mapiMessage.SetBodyContent(mime.BodyText, BodyContentType.Html);
                                                                 }
                                                                 else
                                                                 {
@@ -515,14 +516,13 @@ namespace EMLtoMSGConverter
                                                     {
                                                         this.label1.Invoke(new MethodInvoker(delegate
                                                         {
-                                                            // The progress bar is only advanced in the Invoke
-                                                            // branch. The direct branch updates the label alone.
                                                             this.progressBar1.Value = counti;
                                                             this.label1.Text = "Exporting Items : " + counti + "  --  " + subject + " .....";
                                                         }));
                                                     }
                                                     else
                                                     {
+                                                        this.progressBar1.Value = counti;
                                                         this.label1.Text = string.Concat(new object[] { "Exporting Items : ", counti, "  --  ", subject, " ....." });
                                                     }
                                                 }
@@ -931,9 +931,8 @@ namespace EMLtoMSGConverter
                     }
                 }
             }
-            // Returns the root folder's path, not the path of the folder that was found or
-            // created.
-            return this.normalpststore.RootFolder.RetrieveFullPath();
+            // Returns the path of the folder that was found or created.
+            return folderInfo.RetrieveFullPath();
         }
 
         private string CreateMessage(string FileName, string strExtra, string strMessage, string Encodetype, string strAttachment, string From, string To, string Cc, string Bcc, string DateTime, string Subject)
@@ -1258,12 +1257,12 @@ namespace EMLtoMSGConverter
             text = Regex.Replace(text, "</h6>", string.Empty, RegexOptions.IgnoreCase);
             text = Regex.Replace(text, "</td>", "\t", RegexOptions.IgnoreCase);
             text = Regex.Replace(text, "</tr>", "\r", RegexOptions.IgnoreCase);
-            // Tag-specific replacements must stay before this catch-all. After it runs, no tags
-            // remain for the following patterns to match.
-            text = Regex.Replace(text, "<.*?>", string.Empty, RegexOptions.IgnoreCase);
             text = Regex.Replace(text, "<table.*?>", "\r", RegexOptions.IgnoreCase);
             text = Regex.Replace(text, "</table>", "\r\r", RegexOptions.IgnoreCase);
             text = Regex.Replace(text, "<ul.*?>", "\r", RegexOptions.IgnoreCase);
+            // Tag-specific replacements must stay before this catch-all. After it runs, no tags
+            // remain for other patterns to match.
+            text = Regex.Replace(text, "<.*?>", string.Empty, RegexOptions.IgnoreCase);
             string text2 = "&#";
             string text3 = "&";
             for (int i = 0; i < text.Length; i++)
@@ -1338,6 +1337,7 @@ namespace EMLtoMSGConverter
             if (dialogResult == DialogResult.OK)
             {
                 this.outputFolder = folderBrowserDialog.SelectedPath;
+                this.path = this.outputFolder;
                 this.textBox1.Text = this.outputFolder;
             }
         }
