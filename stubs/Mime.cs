@@ -146,8 +146,9 @@ namespace LumiSoft.Net.Mime
             this.cc = AddressList.Parse(headers, HeaderId.Cc);
             this.bcc = AddressList.Parse(headers, HeaderId.Bcc);
             this.subject = headers[HeaderId.Subject];
+            string dateHeader = headers[HeaderId.Date];
             DateTimeOffset parsedDate;
-            if (headers[HeaderId.Date] != null && DateUtils.TryParse(headers[HeaderId.Date], out parsedDate))
+            if (dateHeader != null && DateUtils.TryParse(dateHeader, out parsedDate))
             {
                 this.date = parsedDate.LocalDateTime;
             }
@@ -364,8 +365,9 @@ namespace LumiSoft.Net.Mime
         internal MimeKit.MimeEntity ToMimeKit()
         {
             string name = this.contentType.ToString().ToLowerInvariant();
-            string mediaType = name.Substring(0, name.IndexOf('_'));
-            string mediaSubtype = name.Substring(name.IndexOf('_') + 1).Replace('_', '-');
+            int split = name.IndexOf('_');
+            string mediaType = name.Substring(0, split);
+            string mediaSubtype = name.Substring(split + 1).Replace('_', '-');
             if (mediaType == "multipart")
             {
                 Multipart multipart = new Multipart(mediaSubtype);
