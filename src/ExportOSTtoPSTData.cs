@@ -335,7 +335,8 @@ namespace EMLtoMSGConverter
         /// <summary>
         /// Runs on a BackgroundWorker thread, so every control access is marshalled with Invoke
         /// when InvokeRequired. Exceptions for a single file or folder are swallowed, and the
-        /// completion message is shown regardless.
+        /// completion message is shown regardless. Cancel stops it before the next file, with no
+        /// message.
         /// </summary>
         public void LoadData(object sender, System.ComponentModel.DoWorkEventArgs doWorkEventArgs)
         {
@@ -357,7 +358,7 @@ namespace EMLtoMSGConverter
                 // Item_Path is "\Work" and files go to outputFolder + "\Work".
                 using (List<clsFolderList>.Enumerator enumerator = this.FolderList.GetEnumerator())
                 {
-                    while (enumerator.MoveNext())
+                    while (this.abortprogress == 0 && enumerator.MoveNext())
                     {
                         clsFolderList fol = enumerator.Current;
                         // Unchecked nodes are skipped entirely, and no output directory is created
@@ -399,6 +400,10 @@ namespace EMLtoMSGConverter
                                         FileInfo[] files = directoryInfo.GetFiles();
                                         foreach (FileInfo fileInfo in files)
                                         {
+                                            if (this.abortprogress == 1)
+                                            {
+                                                break;
+                                            }
                                             string extension = fileInfo.Extension;
                                             string text3 = text2;
                                             // The comparison ignores case, so ".EML" files are
@@ -416,7 +421,7 @@ namespace EMLtoMSGConverter
                                                 try
                                                 {
                                                     text3 = text3 + "\\" + fileInfo.Name;
-                                                    text3 = text3.Replace(extension, ".msg");
+                                                    text3 = Path.ChangeExtension(text3, ".msg");
                                                     Mime mime = Mime.Parse(fileInfo.FullName);
                                                     MimeEntity[] mimeEntities = mime.MimeEntities;
                                                     MapiMessage mapiMessage = new MapiMessage();
@@ -540,8 +545,9 @@ namespace EMLtoMSGConverter
                         }
                     }
                 }
-                // Re-enables Start and reports completion even when individual files failed.
-                if (this.StartButton.InvokeRequired)
+                // Re-enables Start and reports completion even when individual files failed, unless
+                // the conversion was cancelled.
+                if (this.abortprogress == 0 && this.StartButton.InvokeRequired)
                 {
                     this.StartButton.Invoke(new MethodInvoker(delegate
                     {
@@ -549,7 +555,7 @@ namespace EMLtoMSGConverter
                         MessageBox.Show("Completed successfully!", "Converter");
                     }));
                 }
-                else
+                else if (this.abortprogress == 0)
                 {
                     this.StartButton.Enabled = true;
                     MessageBox.Show("Completed successfully!", "Converter");
@@ -819,11 +825,11 @@ namespace EMLtoMSGConverter
                 {
                     this.normalpststore.CreatePredefinedFolder("Calendar", StandardIpmFolder.Appointments);
                     this.normalpststore.CreatePredefinedFolder("Contacts", StandardIpmFolder.Contacts);
-                    this.normalpststore.CreatePredefinedFolder("Journal", StandardIpmFolder.Notes);
-                    this.normalpststore.CreatePredefinedFolder("Sent Items", StandardIpmFolder.Inbox);
+                    this.normalpststore.CreatePredefinedFolder("Journal", StandardIpmFolder.Journal);
+                    this.normalpststore.CreatePredefinedFolder("Sent Items", StandardIpmFolder.SentItems);
                     this.normalpststore.CreatePredefinedFolder("Outbox", StandardIpmFolder.Outbox);
-                    this.normalpststore.CreatePredefinedFolder("Drafts", StandardIpmFolder.SentItems);
-                    this.normalpststore.CreatePredefinedFolder("Inbox", StandardIpmFolder.Tasks);
+                    this.normalpststore.CreatePredefinedFolder("Drafts", StandardIpmFolder.Drafts);
+                    this.normalpststore.CreatePredefinedFolder("Inbox", StandardIpmFolder.Inbox);
                 }
                 catch
                 {
@@ -943,7 +949,7 @@ namespace EMLtoMSGConverter
                 Mime mime = new Mime();
                 MimeEntity mainEntity = mime.MainEntity;
                 mainEntity.To = new AddressList();
-                To.Trim();
+                To = To.Trim();
                 if (To != "")
                 {
                     try
@@ -993,7 +999,7 @@ namespace EMLtoMSGConverter
                     try
                     {
                         mainEntity.From = new AddressList();
-                        From.Trim();
+                        From = From.Trim();
                         string[] array5 = Regex.Split(From, ";");
                         foreach (string text5 in array5)
                         {
@@ -1038,7 +1044,7 @@ namespace EMLtoMSGConverter
                     try
                     {
                         mainEntity.Cc = new AddressList();
-                        Cc.Trim();
+                        Cc = Cc.Trim();
                         string[] array9 = Regex.Split(Cc, ";");
                         foreach (string text8 in array9)
                         {
@@ -1083,7 +1089,7 @@ namespace EMLtoMSGConverter
                     try
                     {
                         mainEntity.Bcc = new AddressList();
-                        Bcc.Trim();
+                        Bcc = Bcc.Trim();
                         string[] array13 = Regex.Split(Bcc, ";");
                         foreach (string text11 in array13)
                         {
@@ -1205,7 +1211,7 @@ namespace EMLtoMSGConverter
             char c;
             int num = 0;
             StreamReader streamReader = new StreamReader(filePath, Encoding.UTF8, true);
-            do
+            while (!streamReader.EndOfStream)
             {
                 c = (char)streamReader.Read();
                 if (Convert.ToInt32(c) != 0)
@@ -1214,7 +1220,6 @@ namespace EMLtoMSGConverter
                 }
                 num++;
             }
-            while (!streamReader.EndOfStream);
             streamReader.Close();
             streamReader.Dispose();
             return result;

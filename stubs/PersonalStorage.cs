@@ -2,7 +2,8 @@
 // calls. Aspose.Email needs a paid licence and no served package writes PST files, so the store
 // is no PST: it keeps its display name and folder tree in a plain text file of its own, one line
 // for the name, then a line for each folder: its depth, container class and name, tab-separated.
-// A predefined folder is a plain folder of that name under the root.
+// A predefined folder is a folder of that name under the root, with the container class of its
+// type.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -18,10 +19,12 @@ namespace Aspose.Email.Outlook.Pst
     {
         Appointments,
         Contacts,
+        Journal,
         Notes,
         Inbox,
         Outbox,
         SentItems,
+        Drafts,
         Tasks
     }
 
@@ -88,7 +91,26 @@ namespace Aspose.Email.Outlook.Pst
                     return folder;
                 }
             }
-            return this.rootFolder.AddSubFolder(name);
+            return this.rootFolder.AddSubFolder(name, ContainerClassOf(folderType));
+        }
+
+        private static string ContainerClassOf(StandardIpmFolder folderType)
+        {
+            switch (folderType)
+            {
+                case StandardIpmFolder.Appointments:
+                    return "IPF.Appointment";
+                case StandardIpmFolder.Contacts:
+                    return "IPF.Contact";
+                case StandardIpmFolder.Journal:
+                    return "IPF.Journal";
+                case StandardIpmFolder.Notes:
+                    return "IPF.StickyNote";
+                case StandardIpmFolder.Tasks:
+                    return "IPF.Task";
+                default:
+                    return "IPF.Note";
+            }
         }
 
         public void Dispose()

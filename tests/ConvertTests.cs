@@ -117,15 +117,32 @@ namespace EMLtoMSGConverter.Tests
         }
 
         [Fact]
-        public void CancelClosesOnlyWhenAnsweredYes()
+        public void CancelClosesOnlyWhenAnsweredYesAndStopsTheConversion()
         {
+            for (int i = 0; i < 30; i++)
+            {
+                File.WriteAllText(Path.Combine(this.source, i + ".eml"), TextEml("n" + i, "body"));
+            }
             ExportOSTtoPSTData form = Program.CreateForm(this.source);
             form.Show();
             Button cancel = FindButton(form, "btnCancel");
             Assert.Equal(1, Dialogs.Answer("No", 1, () => cancel.PerformClick()));
             Assert.False(form.IsDisposed);
+            Dialogs.Answer("OK", 1, () => FindButton(form, "BrowseButton").PerformClick(), this.output);
+            Dialogs.Answer("OK", 1, () => FindButton(form, "StartButton").PerformClick());
             Assert.Equal(1, Dialogs.Answer("Yes", 1, () => cancel.PerformClick()));
             Assert.True(form.IsDisposed);
+            int written = -1;
+            while (written != Directory.GetFiles(this.output, "*.msg").Length)
+            {
+                written = Directory.GetFiles(this.output, "*.msg").Length;
+                for (int k = 0; k < 25; k++)
+                {
+                    Application.DoEvents();
+                    System.Threading.Thread.Sleep(20);
+                }
+            }
+            Assert.InRange(written, 0, 29);
         }
     }
 }

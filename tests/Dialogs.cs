@@ -24,7 +24,7 @@ namespace EMLtoMSGConverter.Tests
             int answered = 0;
             using (Timer timer = new Timer())
             {
-                timer.Interval = 100;
+                timer.Interval = 10;
                 timer.Tick += delegate
                 {
                     foreach (Form dialog in Application.OpenForms.Cast<Form>().Where(form => form.Modal).ToArray())

@@ -34,6 +34,8 @@ namespace EMLtoMSGConverter.Tests
             Assert.Equal("Inbox" + separator + "Work", form.initFolder("Inbox" + separator + "Work"));
             Assert.Equal("A" + separator + "B", form.AddFolder("A" + separator + "B", ""));
             form.ReleaseStore();
+            string[] classes = { "0\tIPF.Appointment\tCalendar", "0\tIPF.Contact\tContacts", "0\tIPF.Journal\tJournal", "0\tIPF.Note\tSent Items", "0\tIPF.Note\tOutbox", "0\tIPF.Note\tDrafts", "0\tIPF.Note\tInbox", "0\tIPF.Note\tA" };
+            Assert.Equal(classes, File.ReadAllLines(this.file).Where(line => line.StartsWith("0\t")));
 
             form.CreatePST(this.file, "Archive");
             PersonalStorage store = (PersonalStorage)PrivateField.Get(form, "normalpststore");
