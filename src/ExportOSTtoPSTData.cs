@@ -49,9 +49,9 @@ namespace EMLtoMSGConverter
         private StreamWriter logWriter;
         private TreeView tview;
         private string softwareastatus;
-        private string destinationFolder;
+        private string destinationStoreName;
         private string strFilePath;
-        private List<clsFolderList> listclsfoler;
+        private List<clsFolderList> folderList;
         private string tpath;
 
         /// <summary>
@@ -111,7 +111,7 @@ namespace EMLtoMSGConverter
             this.BrowseButton.TabIndex = 6;
             this.BrowseButton.Text = "Browse";
             this.BrowseButton.UseVisualStyleBackColor = true;
-            this.BrowseButton.Click += new EventHandler(this.toolStripButton2_Click);
+            this.BrowseButton.Click += new EventHandler(this.BrowseButton_Click);
             // 
             // linkLabel1
             // 
@@ -209,7 +209,7 @@ namespace EMLtoMSGConverter
             this.SizeGripStyle = SizeGripStyle.Show;
             this.StartPosition = FormStartPosition.CenterParent;
             this.Text = "EML to MSG Converter";
-            this.FormClosing += new FormClosingEventHandler(this.HeaderForm_FormClosing);
+            this.FormClosing += new FormClosingEventHandler(this.ExportOSTtoPSTData_FormClosing);
             this.groupBox1.ResumeLayout(false);
             this.groupBox1.PerformLayout();
             this.ResumeLayout(false);
@@ -244,11 +244,11 @@ namespace EMLtoMSGConverter
         {
             get
             {
-                return this.destinationFolder;
+                return this.destinationStoreName;
             }
             set
             {
-                this.destinationFolder = value;
+                this.destinationStoreName = value;
             }
         }
 
@@ -268,11 +268,11 @@ namespace EMLtoMSGConverter
         {
             get
             {
-                return this.listclsfoler;
+                return this.folderList;
             }
             set
             {
-                this.listclsfoler = value;
+                this.folderList = value;
             }
         }
 
@@ -730,10 +730,10 @@ namespace EMLtoMSGConverter
         /// <summary>
         /// Strips all '&lt;' and '&gt;' characters. Example: "&lt;a@b&gt;" becomes "a@b".
         /// </summary>
-        private string FindBetween(string gls_original)
+        private string FindBetween(string text)
         {
-            gls_original = gls_original.Replace("<", "");
-            return gls_original.Replace(">", string.Empty);
+            text = text.Replace("<", "");
+            return text.Replace(">", string.Empty);
         }
 
         /// <summary>
@@ -1205,7 +1205,7 @@ namespace EMLtoMSGConverter
         /// Reads characters one at a time and drops NUL characters. The variable num is counted but
         /// not used.
         /// </summary>
-        private static string ConvertHTMLToText(string filePath)
+        private static string ReadTextWithoutNulls(string filePath)
         {
             string result = "";
             char c;
@@ -1335,7 +1335,7 @@ namespace EMLtoMSGConverter
             return null;
         }
 
-        private void toolStripButton2_Click(object sender, EventArgs e)
+        private void BrowseButton_Click(object sender, EventArgs e)
         {
             FolderBrowserDialog folderBrowserDialog = new FolderBrowserDialog();
             DialogResult dialogResult = folderBrowserDialog.ShowDialog();
@@ -1398,7 +1398,7 @@ namespace EMLtoMSGConverter
         /// Suspends a running status thread when the form closes. An exception, including one from
         /// a null thread, is ignored.
         /// </summary>
-        private void HeaderForm_FormClosing(object sender, FormClosingEventArgs e)
+        private void ExportOSTtoPSTData_FormClosing(object sender, FormClosingEventArgs e)
         {
             try
             {
