@@ -375,21 +375,21 @@ namespace EMLtoMSGConverter
                                 // The node's FullPath is used directly as a file system path, so
                                 // node texts must join into a real directory path.
                                 DirectoryInfo directoryInfo = new DirectoryInfo(fol.TreeNode.FullPath);
-                                if (directoryInfo.GetFiles().Count<FileInfo>() > 0)
+                                if (directoryInfo.GetFiles().Count() > 0)
                                 {
-                                    int countfile = directoryInfo.GetFiles().Count<FileInfo>();
+                                    int countfile = directoryInfo.GetFiles().Count();
                                     if (this.Count_text.InvokeRequired)
                                     {
                                         this.Count_text.Invoke(new MethodInvoker(delegate
                                         {
                                             this.progressBar1.Maximum = countfile;
-                                            this.Count_text.Text = "Extracting : " + fol.TreeNode.FullPath.ToString() + " .....";
+                                            this.Count_text.Text = "Extracting : " + fol.TreeNode.FullPath + " .....";
                                         }));
                                     }
                                     else
                                     {
                                         this.progressBar1.Maximum = countfile;
-                                        this.Count_text.Text = "Extracting : " + fol.TreeNode.FullPath.ToString() + " .....";
+                                        this.Count_text.Text = "Extracting : " + fol.TreeNode.FullPath + " .....";
                                     }
                                     // countfile counts every file, but counti counts only ".eml"
                                     // files. Because of this, the progress maximum can exceed the
@@ -503,8 +503,7 @@ namespace EMLtoMSGConverter
 
                                                                         if (mimeEntity.Data != null)
                                                                         {
-                                                                            byte[] data = mimeEntity.Data;
-                                                                            mapiMessage.SetBodyContent(ReadBytesAsString(data), BodyContentType.PlainText);
+                                                                            mapiMessage.SetBodyContent(ReadBytesAsString(mimeEntity.Data), BodyContentType.PlainText);
                                                                         }
                                                                     }
                                                                 }
@@ -528,7 +527,7 @@ namespace EMLtoMSGConverter
                                                     else
                                                     {
                                                         this.progressBar1.Value = counti;
-                                                        this.label1.Text = string.Concat(new object[] { "Exporting Items : ", counti, "  --  ", subject, " ....." });
+                                                        this.label1.Text = "Exporting Items : " + counti + "  --  " + subject + " .....";
                                                     }
                                                 }
                                                 catch
@@ -766,17 +765,15 @@ namespace EMLtoMSGConverter
             {
                 string[] array = FolderPath.Split(new char[] { Path.DirectorySeparatorChar });
                 FolderInfo folderInfo = this.normalpststore.RootFolder;
-                string[] array2 = array;
-                for (int i = 0; i < array2.Length; i++)
+                for (int i = 0; i < array.Length; i++)
                 {
-                    string fname = array2[i];
+                    string fname = array[i];
                     if (this.normalpststore != null)
                     {
                         try
                         {
-                            IEnumerable<FolderInfo> enumerable = folderInfo.EnumerateFolders();
                             bool flag = false;
-                            foreach (FolderInfo folderInfo2 in enumerable)
+                            foreach (FolderInfo folderInfo2 in folderInfo.EnumerateFolders())
                             {
                                 if (folderInfo2.DisplayName == fname)
                                 {
@@ -876,17 +873,15 @@ namespace EMLtoMSGConverter
                 FolderType = "ApprovalRequest";
             }
             FolderInfo folderInfo = this.normalpststore.RootFolder;
-            string[] array2 = array;
-            for (int i = 0; i < array2.Length; i++)
+            for (int i = 0; i < array.Length; i++)
             {
-                string fname = array2[i];
+                string fname = array[i];
                 if (this.normalpststore != null)
                 {
                     try
                     {
-                        IEnumerable<FolderInfo> enumerable = folderInfo.EnumerateFolders();
                         bool flag = false;
-                        foreach (FolderInfo folderInfo2 in enumerable)
+                        foreach (FolderInfo folderInfo2 in folderInfo.EnumerateFolders())
                         {
                             if (folderInfo2.DisplayName == fname)
                             {
@@ -960,10 +955,9 @@ namespace EMLtoMSGConverter
                             if (text != "")
                             {
                                 string[] array3 = Regex.Split(text, ",");
-                                int num = 0;
                                 string text2 = "";
                                 string text3 = "";
-                                num = array3.Length;
+                                int num = array3.Length;
                                 // An entry without a comma is passed whole to MailboxAddress.
                                 if (num == 1)
                                 {
@@ -975,8 +969,7 @@ namespace EMLtoMSGConverter
                                     {
                                         text2 = array3[0];
                                         text3 = array3[1];
-                                        string text4 = text3.Replace("\"", "");
-                                        text3 = text4;
+                                        text3 = text3.Replace("\"", "");
                                     }
                                     if (text2 == text3)
                                     {
@@ -1006,8 +999,7 @@ namespace EMLtoMSGConverter
                             if (text5 != "")
                             {
                                 string[] array7 = Regex.Split(text5, ",");
-                                int num2 = 0;
-                                num2 = array7.Length;
+                                int num2 = array7.Length;
                                 if (num2 == 1)
                                 {
                                     mainEntity.From.Add(new MailboxAddress(text5));
@@ -1020,8 +1012,7 @@ namespace EMLtoMSGConverter
                                     {
                                         text6 = array7[0];
                                         text7 = array7[1];
-                                        string text4 = text7.Replace("\"", "");
-                                        text7 = text4;
+                                        text7 = text7.Replace("\"", "");
                                     }
                                     if (text6 == text7)
                                     {
@@ -1051,8 +1042,7 @@ namespace EMLtoMSGConverter
                             if (text8 != "")
                             {
                                 string[] array11 = Regex.Split(text8, ",");
-                                int num3 = 0;
-                                num3 = array11.Length;
+                                int num3 = array11.Length;
                                 if (num3 == 1)
                                 {
                                     mainEntity.Cc.Add(new MailboxAddress(text8));
@@ -1065,8 +1055,7 @@ namespace EMLtoMSGConverter
                                     {
                                         text9 = array11[0];
                                         text10 = array11[1];
-                                        string text4 = text10.Replace("\"", "");
-                                        text10 = text4;
+                                        text10 = text10.Replace("\"", "");
                                     }
                                     if (text9 == text10)
                                     {
@@ -1096,8 +1085,7 @@ namespace EMLtoMSGConverter
                             if (text11 != "")
                             {
                                 string[] array15 = Regex.Split(text11, ",");
-                                int num4 = 0;
-                                num4 = array15.Length;
+                                int num4 = array15.Length;
                                 if (num4 == 1)
                                 {
                                     mainEntity.Bcc.Add(new MailboxAddress(text11));
@@ -1110,8 +1098,7 @@ namespace EMLtoMSGConverter
                                     {
                                         text12 = array15[0];
                                         text13 = array15[1];
-                                        string text4 = text13.Replace("\"", "");
-                                        text13 = text4;
+                                        text13 = text13.Replace("\"", "");
                                     }
                                     if (text12 == text13)
                                     {
@@ -1202,23 +1189,19 @@ namespace EMLtoMSGConverter
         }
 
         /// <summary>
-        /// Reads characters one at a time and drops NUL characters. The variable num is counted but
-        /// not used.
+        /// Reads characters one at a time and drops NUL characters.
         /// </summary>
         private static string ReadTextWithoutNulls(string filePath)
         {
             string result = "";
-            char c;
-            int num = 0;
             StreamReader streamReader = new StreamReader(filePath, Encoding.UTF8, true);
             while (!streamReader.EndOfStream)
             {
-                c = (char)streamReader.Read();
+                char c = (char)streamReader.Read();
                 if (Convert.ToInt32(c) != 0)
                 {
                     result += c;
                 }
-                num++;
             }
             streamReader.Close();
             streamReader.Dispose();
@@ -1305,7 +1288,6 @@ namespace EMLtoMSGConverter
             {
                 return "";
             }
-            result.GetType();
             return ((object[])result)[0].ToString();
         }
 
@@ -1316,9 +1298,8 @@ namespace EMLtoMSGConverter
         public TreeNode GetNodeFromPath(TreeNodeCollection nodes, string path)
         {
             TreeNode result = null;
-            foreach (object obj in nodes)
+            foreach (TreeNode treeNode in nodes)
             {
-                TreeNode treeNode = (TreeNode)obj;
                 if (treeNode.FullPath == path)
                 {
                     return treeNode;
@@ -1357,9 +1338,7 @@ namespace EMLtoMSGConverter
             string text = this.outputFolder + "\\" + this.DestinationStoreName + ".pst";
             if (System.IO.File.Exists(text))
             {
-                string text3;
-                DateTime now = DateTime.Now;
-                text3 = now.ToString();
+                string text3 = DateTime.Now.ToString();
                 text3 = text3.Replace("/", "");
                 text3 = text3.Replace("\\", "");
                 text3 = text3.Replace(":", "");
