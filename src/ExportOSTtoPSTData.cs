@@ -368,8 +368,8 @@ namespace EMLtoMSGConverter
                             string strmain = this.FolderList[0].TreeNode.FullPath;
                             string fullPath = fol.TreeNode.FullPath;
                             string Item_Path = fullPath.Replace(strmain, "");
-                            string text2 = this.outputFolder + Item_Path;
-                            Directory.CreateDirectory(text2);
+                            string outputDirectory = this.outputFolder + Item_Path;
+                            Directory.CreateDirectory(outputDirectory);
                             try
                             {
                                 // The node's FullPath is used directly as a file system path, so
@@ -405,7 +405,7 @@ namespace EMLtoMSGConverter
                                                 break;
                                             }
                                             string extension = fileInfo.Extension;
-                                            string text3 = text2;
+                                            string msgPath = outputDirectory;
                                             // The comparison ignores case, so ".EML" files are
                                             // converted too.
                                             if (string.Equals(extension, ".eml", StringComparison.OrdinalIgnoreCase))
@@ -420,8 +420,8 @@ namespace EMLtoMSGConverter
                                                 }
                                                 try
                                                 {
-                                                    text3 = text3 + "\\" + fileInfo.Name;
-                                                    text3 = Path.ChangeExtension(text3, ".msg");
+                                                    msgPath = msgPath + "\\" + fileInfo.Name;
+                                                    msgPath = Path.ChangeExtension(msgPath, ".msg");
                                                     Mime mime = Mime.Parse(fileInfo.FullName);
                                                     MimeEntity[] mimeEntities = mime.MimeEntities;
                                                     MapiMessage mapiMessage = new MapiMessage();
@@ -443,8 +443,8 @@ namespace EMLtoMSGConverter
                                                         catch
                                                         {
                                                         }
-                                                        int num3 = mime.Attachments.Length;
-                                                        for (int k = 0; k < num3; k++)
+                                                        int attachmentCount = mime.Attachments.Length;
+                                                        for (int k = 0; k < attachmentCount; k++)
                                                         {
                                                             // Parts without a disposition file name are not
                                                             // added as attachments.
@@ -492,12 +492,12 @@ namespace EMLtoMSGConverter
                                                             }
                                                             else
                                                             {
-                                                                int num4 = mime.MimeEntities.Length;
-                                                                if (num4 > 0)
+                                                                int entityCount = mime.MimeEntities.Length;
+                                                                if (entityCount > 0)
                                                                 {
                                                                     // Each entity with data overwrites the body, so the
                                                                     // last such entity wins.
-                                                                    for (int l = 0; l < num4; l++)
+                                                                    for (int l = 0; l < entityCount; l++)
                                                                     {
                                                                         MimeEntity mimeEntity = mime.MimeEntities[l];
 
@@ -515,7 +515,7 @@ namespace EMLtoMSGConverter
                                                     }
                                                     // The message is saved as Unicode MSG. An existing
                                                     // file with the same name is written over.
-                                                    mapiMessage.Save(text3, SaveOptions.DefaultMsgUnicode);
+                                                    mapiMessage.Save(msgPath, SaveOptions.DefaultMsgUnicode);
                                                     if (this.label1.InvokeRequired)
                                                     {
                                                         this.label1.Invoke(new MethodInvoker(delegate
@@ -587,13 +587,13 @@ namespace EMLtoMSGConverter
         /// From or Subject wins, while recipients accumulate across all entities. Dates are taken
         /// from the main entity only.
         /// </summary>
-        public void GetMessageHeader(Mime tempmime, MapiMessage msg)
+        public void GetMessageHeader(Mime mime, MapiMessage msg)
         {
-            MimeEntity[] mimeEntities = tempmime.MimeEntities;
+            MimeEntity[] mimeEntities = mime.MimeEntities;
             if (mimeEntities != null)
             {
-                int num = mimeEntities.Length;
-                for (int i = 0; i < num; i++)
+                int entityCount = mimeEntities.Length;
+                for (int i = 0; i < entityCount; i++)
                 {
                     if (mimeEntities[i].From != null)
                     {
@@ -645,10 +645,10 @@ namespace EMLtoMSGConverter
                                 {
                                     try
                                     {
-                                        MailboxAddress mailboxAddress2 = (MailboxAddress)cc[k];
-                                        if (mailboxAddress2 != null)
+                                        MailboxAddress ccAddress = (MailboxAddress)cc[k];
+                                        if (ccAddress != null)
                                         {
-                                            msg.Recipients.Add(mailboxAddress2.EmailAddress, mailboxAddress2.DisplayName, MapiRecipientType.MAPI_CC);
+                                            msg.Recipients.Add(ccAddress.EmailAddress, ccAddress.DisplayName, MapiRecipientType.MAPI_CC);
                                         }
                                     }
                                     catch (Exception)
@@ -672,10 +672,10 @@ namespace EMLtoMSGConverter
                                 {
                                     try
                                     {
-                                        MailboxAddress mailboxAddress3 = (MailboxAddress)bcc[l];
-                                        if (mailboxAddress3 != null)
+                                        MailboxAddress bccAddress = (MailboxAddress)bcc[l];
+                                        if (bccAddress != null)
                                         {
-                                            msg.Recipients.Add(mailboxAddress3.EmailAddress, mailboxAddress3.DisplayName, MapiRecipientType.MAPI_BCC);
+                                            msg.Recipients.Add(bccAddress.EmailAddress, bccAddress.DisplayName, MapiRecipientType.MAPI_BCC);
                                         }
                                     }
                                     catch (Exception)
@@ -699,10 +699,10 @@ namespace EMLtoMSGConverter
                                 {
                                     try
                                     {
-                                        MailboxAddress mailboxAddress4 = (MailboxAddress)to[m];
-                                        if (mailboxAddress4 != null)
+                                        MailboxAddress toAddress = (MailboxAddress)to[m];
+                                        if (toAddress != null)
                                         {
-                                            msg.Recipients.Add(mailboxAddress4.EmailAddress, mailboxAddress4.DisplayName, MapiRecipientType.MAPI_TO);
+                                            msg.Recipients.Add(toAddress.EmailAddress, toAddress.DisplayName, MapiRecipientType.MAPI_TO);
                                         }
                                     }
                                     catch (Exception)
@@ -721,8 +721,8 @@ namespace EMLtoMSGConverter
                     }
                 }
                 // DeliveryTime and ClientSubmitTime are both taken from the main entity's Date.
-                msg.DeliveryTime = tempmime.MainEntity.Date;
-                msg.ClientSubmitTime = tempmime.MainEntity.Date;
+                msg.DeliveryTime = mime.MainEntity.Date;
+                msg.ClientSubmitTime = mime.MainEntity.Date;
             }
         }
 
@@ -763,25 +763,25 @@ namespace EMLtoMSGConverter
         {
             try
             {
-                string[] array = FolderPath.Split(new char[] { Path.DirectorySeparatorChar });
+                string[] segments = FolderPath.Split(new char[] { Path.DirectorySeparatorChar });
                 FolderInfo folderInfo = this.normalpststore.RootFolder;
-                for (int i = 0; i < array.Length; i++)
+                for (int i = 0; i < segments.Length; i++)
                 {
-                    string fname = array[i];
+                    string fname = segments[i];
                     if (this.normalpststore != null)
                     {
                         try
                         {
-                            bool flag = false;
-                            foreach (FolderInfo folderInfo2 in folderInfo.EnumerateFolders())
+                            bool found = false;
+                            foreach (FolderInfo subFolder in folderInfo.EnumerateFolders())
                             {
-                                if (folderInfo2.DisplayName == fname)
+                                if (subFolder.DisplayName == fname)
                                 {
-                                    flag = true;
-                                    folderInfo = folderInfo2;
+                                    found = true;
+                                    folderInfo = subFolder;
                                 }
                             }
-                            if (!flag)
+                            if (!found)
                             {
                                 folderInfo = folderInfo.AddSubFolder(fname);
                             }
@@ -851,7 +851,7 @@ namespace EMLtoMSGConverter
         /// </summary>
         public string AddFolder(string folderPath, string FolderType)
         {
-            string[] array = folderPath.Split(new char[] { Path.DirectorySeparatorChar });
+            string[] segments = folderPath.Split(new char[] { Path.DirectorySeparatorChar });
             if (FolderType == "IPF.Appointment" || FolderType == "IPF.Note.Internet")
             {
                 FolderType = "IPF.Note";
@@ -873,25 +873,25 @@ namespace EMLtoMSGConverter
                 FolderType = "ApprovalRequest";
             }
             FolderInfo folderInfo = this.normalpststore.RootFolder;
-            for (int i = 0; i < array.Length; i++)
+            for (int i = 0; i < segments.Length; i++)
             {
-                string fname = array[i];
+                string fname = segments[i];
                 if (this.normalpststore != null)
                 {
                     try
                     {
-                        bool flag = false;
-                        foreach (FolderInfo folderInfo2 in folderInfo.EnumerateFolders())
+                        bool found = false;
+                        foreach (FolderInfo subFolder in folderInfo.EnumerateFolders())
                         {
-                            if (folderInfo2.DisplayName == fname)
+                            if (subFolder.DisplayName == fname)
                             {
-                                flag = true;
-                                folderInfo = folderInfo2;
+                                found = true;
+                                folderInfo = subFolder;
                             }
                         }
                         // FolderType is chosen from the segment name only when it is empty. Once
                         // set, the same type is reused for every deeper missing segment.
-                        if (!flag)
+                        if (!found)
                         {
                             if (FolderType == "")
                             {
@@ -949,35 +949,35 @@ namespace EMLtoMSGConverter
                 {
                     try
                     {
-                        string[] array = Regex.Split(To, ";");
-                        foreach (string text in array)
+                        string[] entries = Regex.Split(To, ";");
+                        foreach (string entry in entries)
                         {
-                            if (text != "")
+                            if (entry != "")
                             {
-                                string[] array3 = Regex.Split(text, ",");
-                                string text2 = "";
-                                string text3 = "";
-                                int num = array3.Length;
+                                string[] parts = Regex.Split(entry, ",");
+                                string emailAddress = "";
+                                string displayName = "";
+                                int partCount = parts.Length;
                                 // An entry without a comma is passed whole to MailboxAddress.
-                                if (num == 1)
+                                if (partCount == 1)
                                 {
-                                    mainEntity.To.Add(new MailboxAddress(text));
+                                    mainEntity.To.Add(new MailboxAddress(entry));
                                 }
                                 else
                                 {
-                                    if (num > 1)
+                                    if (partCount > 1)
                                     {
-                                        text2 = array3[0];
-                                        text3 = array3[1];
-                                        text3 = text3.Replace("\"", "");
+                                        emailAddress = parts[0];
+                                        displayName = parts[1];
+                                        displayName = displayName.Replace("\"", "");
                                     }
-                                    if (text2 == text3)
+                                    if (emailAddress == displayName)
                                     {
-                                        mainEntity.To.Add(new MailboxAddress(text2));
+                                        mainEntity.To.Add(new MailboxAddress(emailAddress));
                                     }
                                     else
                                     {
-                                        mainEntity.To.Add(new MailboxAddress(text2, text3));
+                                        mainEntity.To.Add(new MailboxAddress(emailAddress, displayName));
                                     }
                                 }
                             }
@@ -993,34 +993,34 @@ namespace EMLtoMSGConverter
                     {
                         mainEntity.From = new AddressList();
                         From = From.Trim();
-                        string[] array5 = Regex.Split(From, ";");
-                        foreach (string text5 in array5)
+                        string[] entries = Regex.Split(From, ";");
+                        foreach (string entry in entries)
                         {
-                            if (text5 != "")
+                            if (entry != "")
                             {
-                                string[] array7 = Regex.Split(text5, ",");
-                                int num2 = array7.Length;
-                                if (num2 == 1)
+                                string[] parts = Regex.Split(entry, ",");
+                                int partCount = parts.Length;
+                                if (partCount == 1)
                                 {
-                                    mainEntity.From.Add(new MailboxAddress(text5));
+                                    mainEntity.From.Add(new MailboxAddress(entry));
                                 }
                                 else
                                 {
-                                    string text6 = "";
-                                    string text7 = "";
-                                    if (num2 > 1)
+                                    string emailAddress = "";
+                                    string displayName = "";
+                                    if (partCount > 1)
                                     {
-                                        text6 = array7[0];
-                                        text7 = array7[1];
-                                        text7 = text7.Replace("\"", "");
+                                        emailAddress = parts[0];
+                                        displayName = parts[1];
+                                        displayName = displayName.Replace("\"", "");
                                     }
-                                    if (text6 == text7)
+                                    if (emailAddress == displayName)
                                     {
-                                        mainEntity.From.Add(new MailboxAddress(text6));
+                                        mainEntity.From.Add(new MailboxAddress(emailAddress));
                                     }
                                     else
                                     {
-                                        mainEntity.From.Add(new MailboxAddress(text6, text7));
+                                        mainEntity.From.Add(new MailboxAddress(emailAddress, displayName));
                                     }
                                 }
                             }
@@ -1036,34 +1036,34 @@ namespace EMLtoMSGConverter
                     {
                         mainEntity.Cc = new AddressList();
                         Cc = Cc.Trim();
-                        string[] array9 = Regex.Split(Cc, ";");
-                        foreach (string text8 in array9)
+                        string[] entries = Regex.Split(Cc, ";");
+                        foreach (string entry in entries)
                         {
-                            if (text8 != "")
+                            if (entry != "")
                             {
-                                string[] array11 = Regex.Split(text8, ",");
-                                int num3 = array11.Length;
-                                if (num3 == 1)
+                                string[] parts = Regex.Split(entry, ",");
+                                int partCount = parts.Length;
+                                if (partCount == 1)
                                 {
-                                    mainEntity.Cc.Add(new MailboxAddress(text8));
+                                    mainEntity.Cc.Add(new MailboxAddress(entry));
                                 }
                                 else
                                 {
-                                    string text9 = "";
-                                    string text10 = "";
-                                    if (num3 > 1)
+                                    string emailAddress = "";
+                                    string displayName = "";
+                                    if (partCount > 1)
                                     {
-                                        text9 = array11[0];
-                                        text10 = array11[1];
-                                        text10 = text10.Replace("\"", "");
+                                        emailAddress = parts[0];
+                                        displayName = parts[1];
+                                        displayName = displayName.Replace("\"", "");
                                     }
-                                    if (text9 == text10)
+                                    if (emailAddress == displayName)
                                     {
-                                        mainEntity.Cc.Add(new MailboxAddress(text9));
+                                        mainEntity.Cc.Add(new MailboxAddress(emailAddress));
                                     }
                                     else
                                     {
-                                        mainEntity.Cc.Add(new MailboxAddress(text9, text10));
+                                        mainEntity.Cc.Add(new MailboxAddress(emailAddress, displayName));
                                     }
                                 }
                             }
@@ -1079,34 +1079,34 @@ namespace EMLtoMSGConverter
                     {
                         mainEntity.Bcc = new AddressList();
                         Bcc = Bcc.Trim();
-                        string[] array13 = Regex.Split(Bcc, ";");
-                        foreach (string text11 in array13)
+                        string[] entries = Regex.Split(Bcc, ";");
+                        foreach (string entry in entries)
                         {
-                            if (text11 != "")
+                            if (entry != "")
                             {
-                                string[] array15 = Regex.Split(text11, ",");
-                                int num4 = array15.Length;
-                                if (num4 == 1)
+                                string[] parts = Regex.Split(entry, ",");
+                                int partCount = parts.Length;
+                                if (partCount == 1)
                                 {
-                                    mainEntity.Bcc.Add(new MailboxAddress(text11));
+                                    mainEntity.Bcc.Add(new MailboxAddress(entry));
                                 }
                                 else
                                 {
-                                    string text12 = "";
-                                    string text13 = "";
-                                    if (num4 > 1)
+                                    string emailAddress = "";
+                                    string displayName = "";
+                                    if (partCount > 1)
                                     {
-                                        text12 = array15[0];
-                                        text13 = array15[1];
-                                        text13 = text13.Replace("\"", "");
+                                        emailAddress = parts[0];
+                                        displayName = parts[1];
+                                        displayName = displayName.Replace("\"", "");
                                     }
-                                    if (text12 == text13)
+                                    if (emailAddress == displayName)
                                     {
-                                        mainEntity.Bcc.Add(new MailboxAddress(text12));
+                                        mainEntity.Bcc.Add(new MailboxAddress(emailAddress));
                                     }
                                     else
                                     {
-                                        mainEntity.Bcc.Add(new MailboxAddress(text12, text13));
+                                        mainEntity.Bcc.Add(new MailboxAddress(emailAddress, displayName));
                                     }
                                 }
                             }
@@ -1138,18 +1138,18 @@ namespace EMLtoMSGConverter
                     // is FileName, not the attachment name held in result.
                     if (strAttachment != "")
                     {
-                        string[] array17 = Regex.Split(strAttachment, "\\|,");
-                        foreach (string text14 in array17)
+                        string[] attachmentPaths = Regex.Split(strAttachment, "\\|,");
+                        foreach (string attachmentPath in attachmentPaths)
                         {
-                            if (text14 != "")
+                            if (attachmentPath != "")
                             {
-                                result = Path.GetFileName(text14);
+                                result = Path.GetFileName(attachmentPath);
                                 MimeEntity mimeEntity = mainEntity.ChildEntities.Add();
                                 mimeEntity.ContentType = MediaType_enum.Application_octet_stream;
                                 mimeEntity.ContentDisposition = ContentDisposition_enum.Attachment;
                                 mimeEntity.ContentTransferEncoding = ContentTransferEncoding_enum.Base64;
                                 mimeEntity.ContentDisposition_FileName = result;
-                                mimeEntity.DataFromFile(text14);
+                                mimeEntity.DataFromFile(attachmentPath);
                             }
                         }
                     }
@@ -1161,20 +1161,20 @@ namespace EMLtoMSGConverter
                 {
                     // The body part is added after the attachments. Encodetype values other than
                     // "Text" or "HTML" leave this part without content.
-                    MimeEntity mimeEntity2 = mainEntity.ChildEntities.Add();
+                    MimeEntity bodyEntity = mainEntity.ChildEntities.Add();
                     if (Encodetype == "Text")
                     {
-                        mimeEntity2.ContentType = MediaType_enum.Text_plain;
-                        mimeEntity2.ContentTransferEncoding = ContentTransferEncoding_enum.QuotedPrintable;
-                        mimeEntity2.ContentDisposition = ContentDisposition_enum.Inline;
-                        mimeEntity2.DataText = strMessage;
+                        bodyEntity.ContentType = MediaType_enum.Text_plain;
+                        bodyEntity.ContentTransferEncoding = ContentTransferEncoding_enum.QuotedPrintable;
+                        bodyEntity.ContentDisposition = ContentDisposition_enum.Inline;
+                        bodyEntity.DataText = strMessage;
                     }
                     else if (Encodetype == "HTML")
                     {
-                        mimeEntity2.ContentType = MediaType_enum.Text_html;
-                        mimeEntity2.ContentTransferEncoding = ContentTransferEncoding_enum.QuotedPrintable;
-                        mimeEntity2.ContentDisposition = ContentDisposition_enum.Inline;
-                        mimeEntity2.DataText = strMessage;
+                        bodyEntity.ContentType = MediaType_enum.Text_html;
+                        bodyEntity.ContentTransferEncoding = ContentTransferEncoding_enum.QuotedPrintable;
+                        bodyEntity.ContentDisposition = ContentDisposition_enum.Inline;
+                        bodyEntity.DataText = strMessage;
                     }
                 }
                 catch
@@ -1251,14 +1251,14 @@ namespace EMLtoMSGConverter
             // Tag-specific replacements must stay before this catch-all. After it runs, no tags
             // remain for other patterns to match.
             text = Regex.Replace(text, "<.*?>", string.Empty, RegexOptions.IgnoreCase);
-            string text2 = "&#";
-            string text3 = "&";
+            string toRemove = "&#";
+            string toSemicolon = "&";
             for (int i = 0; i < text.Length; i++)
             {
-                text = text.Replace(text2, "");
-                text = text.Replace(text3, ";");
-                text2 += "&";
-                text3 += "#";
+                text = text.Replace(toRemove, "");
+                text = text.Replace(toSemicolon, ";");
+                toRemove += "&";
+                toSemicolon += "#";
             }
             return text;
         }
@@ -1335,17 +1335,17 @@ namespace EMLtoMSGConverter
         /// </summary>
         public string getPSTPath(string SelectedFolder)
         {
-            string text = this.outputFolder + "\\" + this.DestinationStoreName + ".pst";
-            if (System.IO.File.Exists(text))
+            string pstPath = this.outputFolder + "\\" + this.DestinationStoreName + ".pst";
+            if (System.IO.File.Exists(pstPath))
             {
-                string text3 = DateTime.Now.ToString();
-                text3 = text3.Replace("/", "");
-                text3 = text3.Replace("\\", "");
-                text3 = text3.Replace(":", "");
-                text3 = text3.Replace(" ", "");
-                text = this.outputFolder + "\\" + this.DestinationStoreName + text3 + ".pst";
+                string timeStamp = DateTime.Now.ToString();
+                timeStamp = timeStamp.Replace("/", "");
+                timeStamp = timeStamp.Replace("\\", "");
+                timeStamp = timeStamp.Replace(":", "");
+                timeStamp = timeStamp.Replace(" ", "");
+                pstPath = this.outputFolder + "\\" + this.DestinationStoreName + timeStamp + ".pst";
             }
-            return text;
+            return pstPath;
         }
 
         /// <summary>
